@@ -56,7 +56,7 @@ namespace Client
 
         private void LanguageChange()
         {
-            if (LoginWnd.LanguageSelect == LoginWnd.MyLanguage.Chinese)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 lblTitle.Text = "报警设置";
                 lblNum1.Text = "号码一：";

@@ -275,7 +275,7 @@ namespace Client
                 OnLineDevicesCollection.Clear();
                 SearchDevicesCollection.Clear();
                 string strCmd = string.Empty;
-                if (LoginWnd.LanguageSelect == LanguageCmd.Chinese)
+                if (LoginWnd.LanguageSelect == emLanguage.Chinese)
                 {
                     strCmd = "客户端断线，是否重新连接？";
                 }

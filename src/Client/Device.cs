@@ -10,7 +10,7 @@ using System.IO;
 
 namespace Client
 {
-    public class Device : INotifyPropertyChanged
+    public partial class Device : INotifyPropertyChanged
     {
         /// <summary>
         /// 控制界面
@@ -464,6 +464,8 @@ namespace Client
             _strDevName = strName;
             strDevType = strType;
             strStatus = strONOFF;
+            this._strType = strType;
+            this._strOnOff = strONOFF;
         }
         /// <summary>
         /// 设备可用性设置

@@ -39,9 +39,9 @@ namespace Client
 
         private void LanguageChange()
         { 
-            // LanguageSelect is cast to the language enum. Any value other than Chinese gives the
+            // Any LanguageSelect other than Chinese gives the
             // English texts.
-            if((App_S332.InterFormLanguage)LoginWnd.LanguageSelect==App_S332.InterFormLanguage.LanguageZH)
+            if(LoginWnd.LanguageSelect==emLanguage.Chinese)
             {
                 lblOutput.Text = "输  出";
                 lblOutput1.Text = "输  出";

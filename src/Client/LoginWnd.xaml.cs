@@ -8,6 +8,7 @@ using App_S332;
 using System.Net.Sockets;
 using System.IO;
 using System.Data;
+using Client.PubBLL;
 
 namespace Client
 {

@@ -1,13 +1,10 @@
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using MailBox;
 using Client;
 using System.Net.Sockets;
-using TimerEvent;
 using System.Windows.Threading;
 
 namespace Client

@@ -53,11 +53,11 @@ namespace Client
         {
             if (onTag)
             {
-                ((Storyboard)this.Resources["OnAction"]).Begin();
+                ((Storyboard)this.Resources["OnAction"]).Begin(this);
             }
             else
             {
-                ((Storyboard)this.Resources["OffAction"]).Begin();
+                ((Storyboard)this.Resources["OffAction"]).Begin(this);
             }
         }
 

@@ -79,7 +79,7 @@ namespace Client
         }
         private void LanguageChange()
         {
-            if (LoginWnd.LanguageSelect == enumLanguage.Chinese)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 this.colID.Header = "序号";
                 this.colName.Header = "PHL号码";
@@ -210,7 +210,7 @@ namespace Client
                 if (pnm.Num == txtNewNum.Text)
                 {
                     string displayStr = string.Empty;
-                    if (LoginWnd.LanguageSelect == enumLanguage.Chinese)
+                    if (LoginWnd.LanguageSelect == emLanguage.Chinese)
                     {
                         displayStr = string.Format("与{0}重复，请重新输入！", pnm.UserName);
                     }

@@ -51,7 +51,7 @@ namespace Client
         /// </summary>
         private void LanguageChange()
         {
-            if (LoginWnd.LanguageSelect == LanguageType.Chinese)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 lblPsdTitle.Text = "密码设置";
                 lblPsd.Text = "密  码：";

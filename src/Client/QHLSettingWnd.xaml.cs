@@ -60,7 +60,7 @@ namespace Client
 
         private void LanguageChange()
         {
-            if (LoginWnd.LanguageSelect == Client.Language.Chinese)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 this.lblNewNum.Text = "新号码";
                 this.lblNums.Text = "个数";

@@ -48,7 +48,7 @@ namespace Client
             this.LanguageChange();
         }
         /// <summary>
-        /// Any LanguageSelect other than SimpleChina falls through to English. Each label has a
+        /// Any LanguageSelect other than Chinese falls through to English. Each label has a
         /// twin (for example lblOutput and lblOutput1), and both always get the same text.
         /// </summary>
         private void LanguageChange()
@@ -56,7 +56,7 @@ namespace Client
             switch (LoginWnd.LanguageSelect)
             {
 
-                case LanguageType.SimpleChina:
+                case emLanguage.Chinese:
                     this.lblDeviceStatus.Text = "设备状态";
                     this.lblDeviceStatus1.Text = "设备状态";
                     this.lblOutput.Text = "输 出：";

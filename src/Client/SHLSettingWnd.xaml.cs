@@ -80,7 +80,7 @@ namespace Client
 
         private void LanguageChange()
         {
-            if (LoginWnd.LanguageSelect == LANGUAGE.LANGUAGECHINA)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 lblTitle.Text = "SHL 设置";
                 lblNewNum.Text = "新号码：";

@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Data;
 using MySql.Data.MySqlClient;
+using Client.PubBLL;
 using System.IO;
 using System.Diagnostics;
 
@@ -393,7 +394,7 @@ namespace Client
                 {
                     DateTime startTime = DateTime.Now;
                     MySqlClient _mySqlClient = MySqlClient.GetInstance();
-                    _mySqlClient.OpenConnect(LoginWnd.strDBIP, "root", "<db-password>");
+                    _mySqlClient.OpenConnect(LoginWnd.strDBIP, "root", "YOUR_DB_PASSWORD");
                     // Only the connection is opened on the worker thread. The query, the list
                     // updates and the control changes below run on the UI thread through
                     // Dispatcher.Invoke, because the chart collections and controls belong to that

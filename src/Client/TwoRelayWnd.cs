@@ -39,7 +39,7 @@ namespace Client
 
         private void LanguageChange()
         {
-            if (LoginWnd.LanguageSelect == LanguageEP.Ch)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 lblDeviceStatus.Text = "设备状态";
                 lblDeviceStatus1.Text = "设备状态";

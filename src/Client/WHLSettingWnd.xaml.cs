@@ -55,7 +55,7 @@ namespace Client
 
         private void LanguageChange()
         {
-            if (LoginWnd.LanguageSelect == LoginWnd.Language.CHN)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 lblTitle.Text = "WHL 设置";
                 lblGroup.Text = "组 别：";

@@ -14,7 +14,7 @@ namespace Client.Converter
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (LoginWnd.LanguageSelect == LanguageEP.Ch)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 return "时间：" + ((DateTime)value).ToString();
             }

@@ -16,7 +16,7 @@ namespace Client.Converter
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (LoginWnd.LanguageSelect == LoginWnd.MyLanguage.Chinese)
+            if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
                 return "温度：" + double.Parse(value.ToString()).ToString("F1");
             }
