@@ -116,7 +116,7 @@ namespace Client
                     int indexDeviceStart = strRecvCmd.IndexOf("devices") + 10;
                     int indexDeviceEnd = strRecvCmd.LastIndexOf(',');
                     //连接成功后，然后根据返回的命令初始化设备列表
-                    if (indexDeviceEnd > indexDeviceStart)
+                    if (indexDeviceEnd > indexDeviceStart + 1)
                     {
                         string[] strDevices = strRecvCmd.Substring(indexDeviceStart, indexDeviceEnd - indexDeviceStart - 1).Split(',');
                         DevicesCollection.Clear();

@@ -4,6 +4,7 @@ using System.Windows.Input;
 using System.IO;
 
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Xml;
 using System.Threading;
 
@@ -31,10 +32,12 @@ namespace Client
             GSM_Key_OnOutChange(null, null);
             _CurrDev_OnAlarmChange(null, null);
             this.Closing += new System.ComponentModel.CancelEventHandler(GSM_Key_Closing);
-            // 载入输出输入口名称
-            InitOutInPutName();
             //载入语言
             LanguageChange();
+            // 载入输出输入口名称（在语言文字之后，自定义名称才不会被覆盖）
+            InitOutInPutName();
+            BindingOperations.EnableCollectionSynchronization(_CurrDev.CommunicateCollection, _CurrDev.CommunicateCollection);
+            lstCommunicate.ItemsSource = _CurrDev.CommunicateCollection;
         }
 
         private void LanguageChange()

@@ -116,6 +116,8 @@ namespace Client
                 muLogFile.Header = "日志文件";
                 muPsdSet.Header = "设备密码设置";
                 muDeleteDev.Header = "删除设备";
+                btnOnline.ToolTip = "在线设备/所有设备";
+                btnLogin.ToolTip = "登录";
 
             }
             else
@@ -134,6 +136,8 @@ namespace Client
                 muLogFile.Header = "Log File";
                 muPsdSet.Header = "Device Password Setting";
                 muDeleteDev.Header = "Delete Device";
+                btnOnline.ToolTip = "Online/All Devices";
+                btnLogin.ToolTip = "Login";
 
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
@@ -46,6 +47,8 @@ namespace Client
             // args, so nulls are accepted.
             this.RelayWnd_OnOutChange(null, null);
             this.LanguageChange();
+            BindingOperations.EnableCollectionSynchronization(_CurrDev.CommunicateCollection, _CurrDev.CommunicateCollection);
+            lstCommunicate.ItemsSource = _CurrDev.CommunicateCollection;
         }
         /// <summary>
         /// Any LanguageSelect other than Chinese falls through to English. Each label has a

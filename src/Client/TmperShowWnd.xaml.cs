@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -38,6 +39,8 @@ namespace Client
 
             this.gdStatus.DataContext = _CurrDev;
             this.TitleGrid.DataContext = _CurrDev;
+            BindingOperations.EnableCollectionSynchronization(_CurrDev.CommunicateCollection, _CurrDev.CommunicateCollection);
+            this.lstCommunicate.ItemsSource = _CurrDev.CommunicateCollection;
 
             this.chartSeries1.ItemsSource = _CurrDev.ValueList1;
             this.chartSeriesHis1.ItemsSource = _CurrDev.ValueList1His;
@@ -143,6 +146,7 @@ namespace Client
                 this.XAxisHis1.Title = "数据记录时间(小时:分钟)";
                 this.YAxisHis1.Title = "温 度(℃)";
                 this.btnQueryHistory.ContentStr = "查询";
+                this.btnGenerateImg.ContentStr = "生成图片";
                 this.btnSetAxisHis.ContentStr = "设 置";
                 this.grpYValueRange1.Header = "Y轴范围";
                 this.lblYMax1.Text = "最大值：";
@@ -175,6 +179,7 @@ namespace Client
                 this.XAxisHis1.Title = "Data Record Time(Hour:Minute)";
                 this.YAxisHis1.Title = "Temperature(℃)";
                 this.btnQueryHistory.ContentStr = "Query";
+                this.btnGenerateImg.ContentStr = "Image";
                 this.btnSetAxisHis.ContentStr = "Set";
                 this.grpYValueRange1.Header = "Y Value Range";
                 this.lblYMax1.Text = "Max：";

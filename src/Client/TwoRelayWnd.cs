@@ -2,6 +2,7 @@ using System;
 using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using MySql.Data.MySqlClient;
@@ -35,6 +36,8 @@ namespace Client
 
             LanguageChange();
 
+            BindingOperations.EnableCollectionSynchronization(_CurrDev.CommunicateCollection, _CurrDev.CommunicateCollection);
+            lstCommunicate.ItemsSource = _CurrDev.CommunicateCollection;
         }
 
         private void LanguageChange()
