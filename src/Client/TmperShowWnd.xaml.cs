@@ -86,11 +86,14 @@ namespace Client
             }
             else
             {
-                // If there is no saved file, only the live axis gets the default range of −20 to
-                // 50, which matches the XAML text box defaults. The history axes keep their own
-                // range.
+                // If there is no saved file, the live and the history axes get the default range of
+                // −20 to 50, which matches the XAML text box defaults; DrawRangeLine reads all three.
                 this.YAxis.Minimum = -20;
                 this.YAxis.Maximum = 50;
+                this.YAxisHis.Minimum = -20;
+                this.YAxisHis.Maximum = 50;
+                this.YAxisHis1.Minimum = -20;
+                this.YAxisHis1.Maximum = 50;
             }
 
             //设置参考线

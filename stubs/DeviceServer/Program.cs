@@ -259,6 +259,20 @@ class DeviceServer
         Console.WriteLine($"{session.User} -> {unit.Name}: {info} => {replies[0]}{(replies.Count > 1 ? $" (+{replies.Count - 1})" : "")}");
         // Lists are numbered consecutively from 101, as the client's list parsers expect.
         session.Send(replies.Select((r, i) => Msg((101 + i).ToString(), unit.Name, r)));
+        if (replies[0] == "GPRS=OFF OKAY")
+        {
+            // The unit drops its GPRS link: every client that holds it sees it go offline.
+            List<Session> holders;
+            lock (_Sessions)
+            lock (_Units)
+            {
+                holders = _Sessions.Where(s => UnitsOf(s.User).Contains(unit)).ToList();
+            }
+            foreach (Session s in holders)
+            {
+                s.Send(new[] { Msg("100", unit.Name, "OffLine") });
+            }
+        }
     }
 
     private List<string> Execute(Unit u, string cmd, string user)
