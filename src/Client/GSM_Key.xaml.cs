@@ -42,8 +42,7 @@ namespace Client
 
         private void LanguageChange()
         { 
-            // Any LanguageSelect other than Chinese gives the
-            // English texts.
+            // Any LanguageSelect other than Chinese gives the English texts.
             if(LoginWnd.LanguageSelect==emLanguage.Chinese)
             {
                 lblOutput.Text = "输  出";
