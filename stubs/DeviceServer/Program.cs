@@ -36,6 +36,7 @@ class Unit
     public bool IsGsm => Type is "000001" or "000002" or "000041";
     public bool IsTemper => Type == "000010";
     public DateTime Clock => DateTime.Now + ClockOffset;
+    public bool TemperatureAlarm => Temperature < double.Parse(Values["MIN1"]) || Temperature > double.Parse(Values["MAX1"]);
 
     public Unit(string name, string type, string password)
     {
@@ -405,11 +406,10 @@ class DeviceServer
         Field("from", u.Name);
         if (u.IsTemper)
         {
-            bool alarm = u.Temperature < double.Parse(u.Values["MIN1"]) || u.Temperature > double.Parse(u.Values["MAX1"]);
             Field("t1", u.Temperature.ToString("0.0", CultureInfo.InvariantCulture));
             Field("min1", u.Values["MIN1"]);
             Field("max1", u.Values["MAX1"]);
-            Field("alarm1", alarm ? "ON" : "OFF");
+            Field("alarm1", u.TemperatureAlarm ? "ON" : "OFF");
             Field("alarm1mode", "SMS");
             Field("alarm1t", u.AlarmTimes);
         }
@@ -446,9 +446,9 @@ class DeviceServer
                 {
                     if (u.IsTemper)
                     {
-                        bool wasAlarm = u.Temperature < double.Parse(u.Values["MIN1"]) || u.Temperature > double.Parse(u.Values["MAX1"]);
+                        bool wasAlarm = u.TemperatureAlarm;
                         u.Temperature = Math.Round(Math.Clamp(u.Temperature + (_Random.NextDouble() - 0.5) * 0.8, 5, 40), 1);
-                        if (!wasAlarm && (u.Temperature < double.Parse(u.Values["MIN1"]) || u.Temperature > double.Parse(u.Values["MAX1"]))) u.AlarmTimes++;
+                        if (!wasAlarm && u.TemperatureAlarm) u.AlarmTimes++;
                         readings.Add(u);
                     }
                     string heartbeat = Heartbeat(u);
