@@ -306,6 +306,7 @@ namespace Client
             set
             {
                 _strStatus = value;
+                Notify("strStatus");
                 //GSM在线设备图片
                 if (value == "ON")
                 {

@@ -434,11 +434,17 @@ namespace Client
             // and a Separator at a MenuItem index throws on the cast.
             if (item.Content is RelayDevice || item.Content is TwoRelayDevice)//继电器设备隐藏部分菜单
             {
+                ((System.Windows.Controls.MenuItem)lstDev.ContextMenu.Items[0]).Visibility = Visibility.Visible;
+                ((Separator)lstDev.ContextMenu.Items[1]).Visibility = Visibility.Visible;
                 ((System.Windows.Controls.MenuItem)lstDev.ContextMenu.Items[2]).Visibility = Visibility.Collapsed;
                 ((System.Windows.Controls.MenuItem)lstDev.ContextMenu.Items[3]).Visibility = Visibility.Collapsed;
                 ((System.Windows.Controls.MenuItem)lstDev.ContextMenu.Items[4]).Visibility = Visibility.Collapsed;
                 ((Separator)lstDev.ContextMenu.Items[5]).Visibility = Visibility.Collapsed;
                 ((System.Windows.Controls.MenuItem)lstDev.ContextMenu.Items[6]).Visibility = Visibility.Collapsed;
+                ((System.Windows.Controls.MenuItem)lstDev.ContextMenu.Items[7]).Visibility = Visibility.Visible;
+                ((Separator)lstDev.ContextMenu.Items[8]).Visibility = Visibility.Visible;
+                ((System.Windows.Controls.MenuItem)lstDev.ContextMenu.Items[9]).Visibility = Visibility.Visible;
+                ((Separator)lstDev.ContextMenu.Items[10]).Visibility = Visibility.Visible;
                 return;
             }
             else if (item.Content is TemperDevice)//温度设备隐藏大部分菜单

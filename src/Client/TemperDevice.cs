@@ -148,7 +148,7 @@ namespace Client
         /// </summary>
         private string HeartValue(string str, string strKey)
         {
-            int iPos1 = str.IndexOf("\"" + strKey + "\":\"") + strKey.Length + 5;
+            int iPos1 = str.IndexOf("\"" + strKey + "\":\"") + strKey.Length + 4;
             int iPos2 = str.IndexOf(',', iPos1) - 2;
             return str.Substring(iPos1, iPos2 - iPos1 + 1);
         }

@@ -163,7 +163,7 @@ namespace Client
                 if (Student == item)
                 {
                     String strInfo = String.Format("#PWD" + _CurrDev.strPsd + "#{0}",
-                                                        Student.UserName + "=" + ((TextBox)e.EditingElement).Text);
+                                                        Student.UserName + "=" + ((TextBox)VisualTreeHelper.GetChild(e.EditingElement, 0)).Text);
                     String SetCmdJson = "{\"cmd\":\"101\",\"sendto\":\"" + _CurrDev.strDevName + "\",\"info\":\"" + strInfo + "\",\"id\":1}";
                     BusinessLogic.GetInstance().CommuCmdType = CmdType.IsSetSuccess;
                     BusinessLogic.GetInstance().SendCmd(SetCmdJson);
