@@ -135,6 +135,8 @@ namespace System.Windows.Controls.DataVisualization.Charting
 
         public Chart()
         {
+            // A panel with no background takes no mouse input outside its drawn lines.
+            Background = Brushes.Transparent;
             Axes = new ObservableCollection<Axis>();
             Series = new ObservableCollection<LineSeries>();
             LegendItems = new Collection<object>();

@@ -216,25 +216,30 @@ class DeviceServer
             stored = cmd.ExecuteScalar() as string;
         }
         string result, devices = "";
-        lock (_Sessions)
+        // Send locks the session too: a heartbeat for the newly joined session waits until
+        // the login reply, which the client reads first, has gone out.
+        lock (session)
         {
-            if (stored == null) result = "nouser";
-            else if (stored != password) result = "failed";
-            else if (_Sessions.Any(s => string.Equals(s.User, user, StringComparison.OrdinalIgnoreCase))) result = "online";
-            else
+            lock (_Sessions)
             {
-                result = "success";
-                session.User = user;
-                _Sessions.Add(session);
-                lock (_Units)
+                if (stored == null) result = "nouser";
+                else if (stored != password) result = "failed";
+                else if (_Sessions.Any(s => string.Equals(s.User, user, StringComparison.OrdinalIgnoreCase))) result = "online";
+                else
                 {
-                    devices = ",\"devices\":\"" + string.Join(",", UnitsOf(user).Select(u =>
-                        u.Name + "-" + u.Type + "-" + (u.GprsOffUntil > DateTime.Now ? "OFF" : "ON"))) + "\"";
+                    result = "success";
+                    session.User = user;
+                    _Sessions.Add(session);
+                    lock (_Units)
+                    {
+                        devices = ",\"devices\":\"" + string.Join(",", UnitsOf(user).Select(u =>
+                            u.Name + "-" + u.Type + "-" + (u.GprsOffUntil > DateTime.Now ? "OFF" : "ON"))) + "\"";
+                    }
                 }
             }
+            Console.WriteLine($"Login {user}: {result}");
+            session.Send(new[] { "{\"cmd\":\"100\",\"result\":\"" + result + "\"" + devices + ",\"id\":1}" });
         }
-        Console.WriteLine($"Login {user}: {result}");
-        session.Send(new[] { "{\"cmd\":\"100\",\"result\":\"" + result + "\"" + devices + ",\"id\":1}" });
     }
 
     private void Command(Session session, string sendto, string info)
