@@ -87,8 +87,7 @@ namespace Client
         {
             if (_TcpClient != null)
             {
-                _TcpClient.GetStream().Close();
-                _TcpClient = null;
+                CloseConnect();
             }
             _TcpClient = new TcpClient(strServerIP, nServerPort);
             _TcpClient.Client.IOControl(IOControlCode.KeepAliveValues, GetKeepAliveByte(), null);  //keepalive测试
@@ -98,15 +97,18 @@ namespace Client
             NetworkStream ns = _TcpClient.GetStream();
             if (ns.CanWrite)   //往TCP服务发送当前用户名登陆请求
             {
-                string sendString = "{\"cmd\":\"100\",\"username\":\"" + strUserName + "\",\"password\":\"" + strPsd + "\",\"id\":1}";
+                string sendString = "{\"cmd\":\"100\",\"username\":\"" + SHLSettingWnd.JsonEscape(strUserName) + "\",\"password\":\"" + SHLSettingWnd.JsonEscape(strPsd) + "\",\"id\":1}";
                 Byte[] sendBytes = Encoding.ASCII.GetBytes(sendString);
                 ns.Write(sendBytes, 0, sendBytes.Length);
 
-                Array.Clear(_RecvData, 0, _RecvData.Length);
-                int num = ns.Read(_RecvData, 0, _RecvData.Length);
-                Byte[] recvBytes = new Byte[num];
-                Array.Copy(_RecvData, recvBytes, recvBytes.Length);  //用户登陆成功后可以收到当前用户的所有设备
-                string strRecvCmd = Encoding.ASCII.GetString(recvBytes);
+                //用户登陆成功后可以收到当前用户的所有设备；回复可能分几次到达或超过缓冲区，读到'}'为止
+                string strRecvCmd = string.Empty;
+                int num;
+                do
+                {
+                    num = ns.Read(_RecvData, 0, _RecvData.Length);
+                    strRecvCmd += Encoding.ASCII.GetString(_RecvData, 0, num);
+                } while (num > 0 && strRecvCmd.Contains("{") && !strRecvCmd.Contains("}"));
                 if (strRecvCmd.Contains("success"))
                 {
                     int startIndex = strRecvCmd.IndexOf('{');
@@ -181,6 +183,7 @@ namespace Client
                     MessageBox.Show("This user is not exist！");
                 }
             }
+            CloseConnect();   //登录失败，释放连接
             return false;
         }
 
@@ -216,8 +219,9 @@ namespace Client
         /// </summary>
         private void RecvThreadFunc()
         {
-            NetworkStream ns = _TcpClient.GetStream();
-            while (_TcpClient != null && _TcpClient.Connected)
+            TcpClient tcp = _TcpClient;   //本线程的连接，重连后_TcpClient已是新的连接
+            NetworkStream ns = tcp.GetStream();
+            while (_TcpClient == tcp && tcp.Connected)
             {
                 Array.Clear(_RecvData, 0, _RecvData.Length);
                 int num = 0;
@@ -240,7 +244,11 @@ namespace Client
                         break;
                     }
                 }
-                catch (Exception)      //若客户端主动断开连接，则该线程抛异常退出
+                catch (ThreadAbortException)      //客户端主动关闭连接（CloseConnect），不提示重连
+                {
+                    throw;
+                }
+                catch (Exception)      //连接断开，则该线程抛异常退出
                 {
                     ClientDisConnect();
                     break;
@@ -253,11 +261,10 @@ namespace Client
                 AnalyseRecvData(recvBytes);    //分析服务器发送回来的命令
             }
 
-            if (_TcpClient != null)
+            if (Interlocked.CompareExchange(ref _TcpClient, null, tcp) == tcp)
             {
-                _TcpClient.Close();
+                tcp.Close();
                 ns.Close();
-                _TcpClient = null;
             }
         }
         
@@ -371,11 +378,11 @@ namespace Client
                 {
                     devTmp = new GSMDevice(strAddType.Split('-')[0], strAddType.Split('-')[1], "ON");
                 }
-                else if (strDevType == "000003")
+                else if (strDevType == "000003" || strDevType == "000021")
                 {
                     devTmp = new TwoRelayDevice(strAddType.Split('-')[0], strAddType.Split('-')[1], "ON");
                 }
-                else if (strDevType == "000004" || strDevType == "000021")
+                else if (strDevType == "000004")
                 {
                     devTmp = new RelayDevice(strAddType.Split('-')[0], strAddType.Split('-')[1], "ON");
                 }

@@ -733,6 +733,10 @@ namespace Client
         public void WHLNumSet(string strRecv)
         {
             int strIndex = strRecv.IndexOf("WHL");
+            if (strIndex == -1)
+            {
+                return;
+            }
             int strEndIndex = strRecv.IndexOf(" ", strIndex);
             string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);
             for (int i = 0; i < WHLNumMemberData.Count; i++)
@@ -1181,6 +1185,10 @@ namespace Client
         {
 
             int strIndex = strRecv.IndexOf("ALARM");
+            if (strIndex == -1)
+            {
+                return;
+            }
             int strEndIndex = strRecv.IndexOf('"', strIndex);
 
             if (strIndex < 0 || strEndIndex < 0 || strEndIndex < strIndex)
@@ -1249,7 +1257,7 @@ namespace Client
                             };
                             MainWindow.MainWnd.CurrentWnd.Dispatcher.Invoke(QueryLOGEnd);
                         }                        
-                        return;
+                        continue;
                     }
                     
                 }
@@ -1266,13 +1274,13 @@ namespace Client
                 int strIndex = strRecv.IndexOf("LOG");
                 if (strIndex == -1)
                 {
-                    return;
+                    continue;
                 }
                 int strEndIndex = strRecv.IndexOf('"', strIndex);
 
                 if (strIndex < 0 || strEndIndex < 0 || strEndIndex < strIndex)
                 {
-                    return;
+                    continue;
                 }
 
                 string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);

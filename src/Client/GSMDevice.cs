@@ -143,13 +143,13 @@ namespace Client
         {
             if (this.SystemSetWnd != null)
             {
-                ((GSMOutputSettingWnd)this.SystemSetWnd).EnableButton(true);
+                ((GSMOutputSettingWnd)this.SystemSetWnd).EnableButton(bEnable);
 
             }
 
             if (ControlWnd != null)
             {
-                ((GSM_Key)this.ControlWnd).EnableButton(true);
+                ((GSM_Key)this.ControlWnd).EnableButton(bEnable);
             }
         }
 

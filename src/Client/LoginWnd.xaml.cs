@@ -198,9 +198,19 @@ namespace Client
             if (txtNewPsd.Text == txtCfmPsd.Text)
             {
                 MySqlClient mClient = MySqlClient.GetInstance();
-                mClient.OpenConnect(this.txtIP.Text, "root", "YOUR_DB_PASSWORD");
                 string strCmd = "select * from user";
-                DataTable dt = mClient.ExecuteQuery(strCmd);
+                DataTable dt;
+                try
+                {
+                    mClient.OpenConnect(this.txtIP.Text, "root", "YOUR_DB_PASSWORD");
+                    dt = mClient.ExecuteQuery(strCmd);
+                }
+                catch (Exception)//数据库连接或查询失败
+                {
+                    mClient.CloseConnect();
+                    MessageBox.Show(LanguageSelect == emLanguage.Chinese ? "注册失败！" : "Register failed in Database!");
+                    return;
+                }
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     if (dt.Rows[i][1].ToString().Trim().ToLower() == txtNewUser.Text.Trim().ToLower())
@@ -214,6 +224,7 @@ namespace Client
                             strMsg = "this user is already exist in database!";
                         }
                         MessageBox.Show(strMsg);
+                        mClient.CloseConnect();
                         return;
                     }
                 }

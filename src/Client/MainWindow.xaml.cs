@@ -152,7 +152,9 @@ namespace Client
             {
                 CurrentWnd.Close();
             }
-
+            // The tray icon and its blinking go with the window, so no stale icon stays behind.
+            tmrIcon.Stop();
+            notifyIcon.Dispose();
         }
 
         #region 窗口大小调整
@@ -264,8 +266,8 @@ namespace Client
         {
             // Resetting to Icons[0] after stopping the timer leaves the tray on the logo icon even
             // if the timer stopped on the blank icon.
-            notifyIcon.Icon = Icons[0];
             tmrIcon.Stop();
+            notifyIcon.Icon = Icons[0];
             this.Visibility = System.Windows.Visibility.Visible;
             ShowInTaskbar = true;
             this.Activate();
@@ -888,9 +890,10 @@ namespace Client
 
         private void txtSeachDevName_GotFocus(object sender, RoutedEventArgs e)
         {
-            // Every focus clears the box, including text the user typed before.
+            // Every focus clears the box, including text the user typed before. The placeholder's
+            // own brush is kept from the first focus, before the box turns black.
             txtSeachDevName.Text = "";
-            _oldTextBrush = txtSeachDevName.Foreground;
+            _oldTextBrush = _oldTextBrush ?? txtSeachDevName.Foreground;
             txtSeachDevName.Foreground = System.Windows.Media.Brushes.Black;
         }
         #endregion

@@ -18,9 +18,8 @@ namespace Client
 
         private void btnConfirm_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Opacity 0 only hides the panel visually; it keeps its layout space and still
-            // receives mouse input.
-            this.Opacity = 0;
+            // Collapsed gives up the panel's layout space and its mouse input too.
+            this.Visibility = Visibility.Collapsed;
         }
     }
 }

@@ -41,8 +41,7 @@ namespace Client
             // device.
             txtPsdNum.Text = _CurrDev.strPsd;
 
-            // This runs last, so its title text replaces the one chosen above. In Chinese mode the
-            // window is always titled "password setting", even in confirm mode.
+            // This runs last, so its title text replaces the one chosen above, in the same form.
             LanguageChange();
         }
 
@@ -53,7 +52,7 @@ namespace Client
         {
             if (LoginWnd.LanguageSelect == emLanguage.Chinese)
             {
-                lblPsdTitle.Text = "密码设置";
+                lblPsdTitle.Text = txtPsdNum.IsReadOnly ? "密码设置" : "密码确认";
                 lblPsd.Text = "密  码：";
                 lblPsd1.Text = "密  码：";
                 lblDevPsd.Text = "设备密码";
@@ -67,7 +66,7 @@ namespace Client
             }
             else
             {
-                lblPsdTitle.Text = "Password Setting";
+                lblPsdTitle.Text = txtPsdNum.IsReadOnly ? "Password Setting" : "Password Confirmation";
                 lblPsd.Text = "Password:";
                 lblPsd1.Text = "Password:";
                 lblDevPsd.Text = "Device Password";

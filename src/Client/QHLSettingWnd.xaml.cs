@@ -125,6 +125,11 @@ namespace Client
 
         private void dataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
+            // An edit cancelled with Escape sends nothing.
+            if (e.EditAction == DataGridEditAction.Cancel)
+            {
+                return;
+            }
             QHLNumMember m = (QHLNumMember)e.Row.Item;
             foreach (QHLNumMember item in this._CurrDev.QHLNumMemberData)
             {

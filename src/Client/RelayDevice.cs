@@ -146,14 +146,17 @@ namespace Client
                 // Setting strOut raises the property change and OnOutChange before the window's
                 // lights are updated on the UI thread.
                 strOut = str.Substring(iPos1, iPos2 - iPos1 + 1);
-                ((RelayWnd)ControlWnd).Dispatcher.BeginInvoke(
-                    new Action(
-                        delegate
-                        {
-                            ((RelayWnd)ControlWnd).SetLight(strOut);
-                        }
-                    )
-                );
+                if (ControlWnd != null)
+                {
+                    ((RelayWnd)ControlWnd).Dispatcher.BeginInvoke(
+                        new Action(
+                            delegate
+                            {
+                                ((RelayWnd)ControlWnd).SetLight(strOut);
+                            }
+                        )
+                    );
+                }
 
                 iPos1 = str.IndexOf("time") + 7;
                 iPos2 = str.IndexOf(',', iPos1) - 2;
@@ -173,15 +176,13 @@ namespace Client
         /// <param name="bEnable">是否使能</param>
         public override void EnableAllButton(bool bEnable)
         {
-            // The buttons are re-enabled whatever the value of bEnable, because the argument is
-            // not used.
             if (SystemSetWnd != null)
             {
-                ((RelayOutputSettingWnd)SystemSetWnd).EnableButton(true);
+                ((RelayOutputSettingWnd)SystemSetWnd).EnableButton(bEnable);
             }
             if (ControlWnd != null)
             {
-                ((RelayWnd)ControlWnd).EnableButton(true);
+                ((RelayWnd)ControlWnd).EnableButton(bEnable);
             }
         }
 

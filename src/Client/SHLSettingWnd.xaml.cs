@@ -311,7 +311,7 @@ namespace Client
             EnableButton(false);
         }
 
-        private static string JsonEscape(string value)
+        internal static string JsonEscape(string value)
         {
             if (string.IsNullOrEmpty(value))
             {

@@ -14,16 +14,24 @@ namespace Client
     /// </summary>
     public class StringToBrush : System.Windows.Data.IValueConverter
     {
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Both images are reloaded from the res folder on every call.
+            // Both images are reloaded from the res folder on every call; the brushes hold copies,
+            // so each GDI bitmap and its handle are released at once.
             Bitmap BitON = (Bitmap)Bitmap.FromFile(AppDomain.CurrentDomain.BaseDirectory + @"res/ON.jpg");
             IntPtr hBitON = BitON.GetHbitmap();
             ImageBrush imgbON = new ImageBrush(System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitON, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions()));
+            DeleteObject(hBitON);
+            BitON.Dispose();
 
             Bitmap BitOFF = (Bitmap)Bitmap.FromFile(AppDomain.CurrentDomain.BaseDirectory + @"res/OFF.jpg");
             IntPtr hBitOFF = BitOFF.GetHbitmap();
             ImageBrush imgbOFF = new ImageBrush(System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitOFF, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions()));
+            DeleteObject(hBitOFF);
+            BitOFF.Dispose();
 
             string strTemp = value.ToString();
 

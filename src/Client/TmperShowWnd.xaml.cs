@@ -105,7 +105,8 @@ namespace Client
                 // 0.
                 double.TryParse(_CurrDev.strMin1, out dLow);
                 double.TryParse(_CurrDev.strMax1, out dHigh);
-                DrawRangeLine(dLow, dHigh);
+                // The grids have their heights only once the window is laid out.
+                this.Loaded += delegate { DrawRangeLine(dLow, dHigh); };
             }
             else
             {
@@ -233,9 +234,12 @@ namespace Client
         {
             if (_CurrDev.strMin1 != "0" || _CurrDev.strMax1 != "0")
             {
-                // This uses double.Parse rather than TryParse, so a non-numeric limit string
-                // throws here on every reading.
-                DrawRangeLine(double.Parse(_CurrDev.strMin1), double.Parse(_CurrDev.strMax1));
+                // As in the constructor, a limit that is not a number draws its line at 0.
+                double dLow = 0;
+                double dHigh = 0;
+                double.TryParse(_CurrDev.strMin1, out dLow);
+                double.TryParse(_CurrDev.strMax1, out dHigh);
+                DrawRangeLine(dLow, dHigh);
             }
 
             if (fT < 0)
@@ -313,7 +317,6 @@ namespace Client
                 iMaxValue = int.Parse(this.txtMaxY.Text);
                 iMinValue = int.Parse(this.txtMinY.Text);
                 // Both values must be whole numbers, and max must be strictly greater than min.
-                // Input that fails to parse is dropped without any message.
                 if (iMaxValue <= iMinValue)
                 {
                     MessageBox.Show("Error Value!");
@@ -322,6 +325,7 @@ namespace Client
             }
             catch (Exception e1)
             {
+                MessageBox.Show("Error Value!");
                 return;
             }
 
@@ -351,14 +355,23 @@ namespace Client
             {
                 // Changing the axis range moves where each limit falls in pixels, so the lines are
                 // placed again.
-                DrawRangeLine(double.Parse(_CurrDev.strMin1), double.Parse(_CurrDev.strMax1));
+                double dLow = 0;
+                double dHigh = 0;
+                double.TryParse(_CurrDev.strMin1, out dLow);
+                double.TryParse(_CurrDev.strMax1, out dHigh);
+                DrawRangeLine(dLow, dHigh);
             }
         }
 
         private void btnQueryHistory_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // SelectedDate holds the date at midnight, and the picker's time of day is added on
-            // top of it. Calling .Value throws if no date is selected.
+            // top of it. Both dates must be selected.
+            if (this.dtStartDate.SelectedDate == null || this.dtEndDate.SelectedDate == null)
+            {
+                MessageBox.Show(LoginWnd.LanguageSelect == emLanguage.Chinese ? "请选择起始日期和终止日期！" : "Please select the start date and the end date!");
+                return;
+            }
             DateTime dtStart = this.dtStartDate.SelectedDate.Value;
             dtStart = dtStart.AddHours(this.dtpTimeStart.Value.Hour);
             dtStart = dtStart.AddMinutes(this.dtpTimeStart.Value.Minute);
@@ -393,68 +406,84 @@ namespace Client
             this.lineChart_History_Img.Title = this.lineChart_History.Title + " (" + dtStart.ToString() + " - " + dtEnd.ToString() + ")";
 
             this.btnQueryHistory.IsEnabled = false;
-            // The history list is emptied before the worker starts, so the chart shows nothing
-            // until the rows arrive. ValueList2His is not cleared here.
+            // The history lists are emptied before the worker starts, so the chart shows nothing
+            // until the rows arrive, and no gap of an earlier query stays drawn.
             this._CurrDev.ValueList1His.Clear();
+            this._CurrDev.ValueList2His.Clear();
             this.TipGrid.Visibility = Visibility.Visible;
 
             System.Threading.Thread thr = new System.Threading.Thread(() =>
                 {
                     DateTime startTime = DateTime.Now;
                     MySqlClient _mySqlClient = MySqlClient.GetInstance();
-                    _mySqlClient.OpenConnect(LoginWnd.strDBIP, "root", "YOUR_DB_PASSWORD");
-                    // Only the connection is opened on the worker thread. The query, the list
-                    // updates and the control changes below run on the UI thread through
-                    // Dispatcher.Invoke, because the chart collections and controls belong to that
-                    // thread.
-                    this.Dispatcher.Invoke(new Action(() =>
+                    try
                     {
-                        // The device name is escaped before it goes into the SQL text. Both ends
-                        // of the range are inclusive and use the yyyy-MM-dd HH:mm:ss form that the
-                        // Time column is compared against.
-                        string ssql = "select * from tmperhistory where DeviceID='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(this._CurrDev.strDevName) + "' and Time >= '" + dtStart.ToString("yyyy-MM-dd HH:mm:ss") + "' and Time <='" + dtEnd.ToString("yyyy-MM-dd HH:mm:ss") + "'";
-                        DataTable dt = _mySqlClient.ExecuteQuery(ssql);
-                        for (int i = 0; i < dt.Rows.Count; i++)
+                        _mySqlClient.OpenConnect(LoginWnd.strDBIP, "root", "YOUR_DB_PASSWORD");
+                        // Only the connection is opened on the worker thread. The query, the list
+                        // updates and the control changes below run on the UI thread through
+                        // Dispatcher.Invoke, because the chart collections and controls belong to that
+                        // thread.
+                        this.Dispatcher.Invoke(new Action(() =>
                         {
-                            double value1 = double.Parse(dt.Rows[i]["T1"].ToString());
-                            // A row is skipped when its T1 equals the last value added. This means
-                            // only changes are plotted, and each point is stamped with the time of
-                            // the first row that had that value.
-                            if (this._CurrDev.ValueList1His.Count > 0)
+                            // The device name is escaped before it goes into the SQL text. Both ends
+                            // of the range are inclusive and use the yyyy-MM-dd HH:mm:ss form that the
+                            // Time column is compared against.
+                            string ssql = "select * from tmperhistory where DeviceID='" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(this._CurrDev.strDevName) + "' and Time >= '" + dtStart.ToString("yyyy-MM-dd HH:mm:ss") + "' and Time <='" + dtEnd.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                            DataTable dt = _mySqlClient.ExecuteQuery(ssql);
+                            for (int i = 0; i < dt.Rows.Count; i++)
                             {
-                                if (value1 == this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 1].Value)
+                                double value1 = double.Parse(dt.Rows[i]["T1"].ToString());
+                                // A row is skipped when its T1 equals the last value added. This means
+                                // only changes are plotted, and each point is stamped with the time of
+                                // the first row that had that value.
+                                if (this._CurrDev.ValueList1His.Count > 0)
                                 {
-                                    continue;
+                                    if (value1 == this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 1].Value)
+                                    {
+                                        continue;
+                                    }
+                                }
+                                this._CurrDev.ValueList1His.Add(new KeyValuePair<DateTime, double>(DateTime.Parse(dt.Rows[i]["Time"].ToString()), value1));
+                                if (this._CurrDev.ValueList1His.Count > 1)
+                                {
+                                    // When two kept points are more than an hour apart, ValueList2His
+                                    // is cleared and refilled with just that pair. After the loop it
+                                    // holds only the last such gap found.
+                                    if ((this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 1].Key - this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 2].Key).TotalHours > 1)
+                                    {
+                                        this._CurrDev.ValueList2His.Clear();
+                                        this._CurrDev.ValueList2His.Add(this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 2]);
+                                        this._CurrDev.ValueList2His.Add(this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 1]);
+                                    }
                                 }
                             }
-                            this._CurrDev.ValueList1His.Add(new KeyValuePair<DateTime, double>(DateTime.Parse(dt.Rows[i]["Time"].ToString()), value1));
-                            if (this._CurrDev.ValueList1His.Count > 1)
-                            {
-                                // When two kept points are more than an hour apart, ValueList2His
-                                // is cleared and refilled with just that pair. After the loop it
-                                // holds only the last such gap found.
-                                if ((this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 1].Key - this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 2].Key).TotalHours > 1)
-                                {
-                                    this._CurrDev.ValueList2His.Clear();
-                                    this._CurrDev.ValueList2His.Add(this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 2]);
-                                    this._CurrDev.ValueList2His.Add(this._CurrDev.ValueList1His[this._CurrDev.ValueList1His.Count - 1]);
-                                }
-                            }
-                        }
-                        _mySqlClient.CloseConnect();
-                        this.btnQueryHistory.IsEnabled = true;
+                            _mySqlClient.CloseConnect();
+                            this.btnQueryHistory.IsEnabled = true;
 
-                        // Keeps the waiting overlay up for at least 3 s from the start of the
-                        // worker. If the work took 1.2 s, the thread sleeps (3 − 1.2) × 1000 =
-                        // 1800 ms. This sleep runs on the UI thread, so the window does not
-                        // respond while it lasts.
-                        double interval = (DateTime.Now - startTime).TotalSeconds;
-                        if (interval < 3)
+                            // Keeps the waiting overlay up for at least 3 s from the start of the
+                            // worker. If the work took 1.2 s, the thread sleeps (3 − 1.2) × 1000 =
+                            // 1800 ms. This sleep runs on the UI thread, so the window does not
+                            // respond while it lasts.
+                            double interval = (DateTime.Now - startTime).TotalSeconds;
+                            if (interval < 3)
+                            {
+                                System.Threading.Thread.Sleep((int)((3 - interval) * 1000));
+                            }
+                            this.TipGrid.Visibility = Visibility.Hidden;
+                        }));
+                    }
+                    catch (Exception)
+                    {
+                        // A connection, query or row that fails ends the query with a message, and the
+                        // button and the overlay come back as after a query.
+                        _mySqlClient.CloseConnect();
+                        this.Dispatcher.Invoke(new Action(() =>
                         {
-                            System.Threading.Thread.Sleep((int)((3 - interval) * 1000));
-                        }
-                        this.TipGrid.Visibility = Visibility.Hidden;
-                    }));
+                            this.btnQueryHistory.IsEnabled = true;
+                            this.TipGrid.Visibility = Visibility.Hidden;
+                            MessageBox.Show(LoginWnd.LanguageSelect == emLanguage.Chinese ? "查询失败！" : "Query failed!");
+                        }));
+                    }
                 });
             thr.Start();
         }
@@ -475,6 +504,7 @@ namespace Client
             }
             catch (Exception e1)
             {
+                MessageBox.Show("Error Value!");
                 return;
             }
 
@@ -583,11 +613,11 @@ namespace Client
             // gdChart2 is hidden in the XAML. It has to be visible to get a non-zero ActualWidth
             // and ActualHeight for rendering.
             this.gdChart2.Visibility = Visibility.Visible;
-            DateTime dtStart = this.dtStartDate.SelectedDate.Value;
+            DateTime dtStart = this.dtStartDate.SelectedDate.GetValueOrDefault();
             dtStart = dtStart.AddHours(this.dtpTimeStart.Value.Hour);
             dtStart = dtStart.AddMinutes(this.dtpTimeStart.Value.Minute);
             dtStart = dtStart.AddSeconds(this.dtpTimeStart.Value.Second);
-            DateTime dtEnd = this.dtEndDate.SelectedDate.Value;
+            DateTime dtEnd = this.dtEndDate.SelectedDate.GetValueOrDefault();
             dtEnd = dtEnd.AddHours(this.dtpTimeEnd.Value.Hour);
             dtEnd = dtEnd.AddMinutes(this.dtpTimeEnd.Value.Minute);
             dtEnd = dtEnd.AddSeconds(this.dtpTimeEnd.Value.Second);
@@ -614,13 +644,13 @@ namespace Client
                     Directory.CreateDirectory(strPath);
                 }
                 strSavePath = strPath + "\\" + DateTime.Now.ToString("yyyy_MM_dd HH_mm_ss") + ".bmp";
-                FileStream fs = new FileStream(strSavePath, FileMode.Create);
                 // A zero width or height makes RenderTargetBitmap throw, and the catch below turns
-                // that into the failure message.
+                // that into the failure message; the file is opened only once the image is made.
                 RenderTargetBitmap rtbitmap = new RenderTargetBitmap((int)fe.ActualWidth, (int)fe.ActualHeight, 96, 96, PixelFormats.Pbgra32);
                 rtbitmap.Render(fe);
                 BitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(rtbitmap));
+                FileStream fs = new FileStream(strSavePath, FileMode.Create);
                 encoder.Save(fs);
                 fs.Close();
                 // The export chart is hidden again only on success. If the export fails, gdChart2

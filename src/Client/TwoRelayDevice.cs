@@ -167,12 +167,12 @@ namespace Client
         {
             if (this.SystemSetWnd != null)
             {
-                ((TwoRelayOutputSettingWnd)this.SystemSetWnd).EnableButton(true);
+                ((TwoRelayOutputSettingWnd)this.SystemSetWnd).EnableButton(bEnable);
             }
 
             if (this.ControlWnd != null)
             {
-                ((TwoRelayWnd)this.ControlWnd).EnableButton(true);
+                ((TwoRelayWnd)this.ControlWnd).EnableButton(bEnable);
             }
         }
 

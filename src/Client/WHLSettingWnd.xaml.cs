@@ -148,9 +148,9 @@ namespace Client
 
         private void dataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            // Only the phone-number column (display index 2) can be edited. Any other column ends
-            // without sending.
-            if (e.Column.DisplayIndex != 2)
+            // Only the phone-number column (display index 2) can be edited. Any other column, or
+            // an edit cancelled with Escape, ends without sending.
+            if (e.Column.DisplayIndex != 2 || e.EditAction == DataGridEditAction.Cancel)
             {
                 return;
             }
