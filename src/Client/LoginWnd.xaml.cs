@@ -288,9 +288,10 @@ namespace Client
         }
         private bool NotfyServer()
         {
+            TcpClient client = null;
             try
             {
-                TcpClient client = new TcpClient(this.txtIP.Text, int.Parse(this.txtPort.Text));
+                client = new TcpClient(this.txtIP.Text, int.Parse(this.txtPort.Text));
                 NetworkStream ns = client.GetStream();
                 if (ns.CanWrite)
                 {
@@ -306,6 +307,7 @@ namespace Client
             }
             catch (Exception ex)
             {
+                client?.Close();   //写入失败时也释放连接
                 return false;
             }
         }

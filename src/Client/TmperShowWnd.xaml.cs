@@ -300,9 +300,8 @@ namespace Client
         {
             string strInfo = (string)("#PWD" + _CurrDev.strPsd + "#GPRS=OFF");
             // The password and the GPRS=OFF instruction are sent inside the "info" field of
-            // command 101, addressed to this device by name. None of the parts are escaped for
-            // JSON.
-            this.strSendCmd = "{\"cmd\":\"101\",\"sendto\":\"" + _CurrDev.strDevName + "\",\"info\":\"" + strInfo + "\",\"id\":1}";
+            // command 101, addressed to this device by name, both escaped for JSON.
+            this.strSendCmd = "{\"cmd\":\"101\",\"sendto\":\"" + SHLSettingWnd.JsonEscape(_CurrDev.strDevName) + "\",\"info\":\"" + SHLSettingWnd.JsonEscape(strInfo) + "\",\"id\":1}";
             // The command type is set before sending so that the reply is handled as a set-result.
             BusinessLogic.GetInstance().CommuCmdType = CmdType.IsSetSuccess;
             BusinessLogic.GetInstance().SendCmd(this.strSendCmd);
