@@ -411,7 +411,7 @@ namespace Client
                     #region 特殊命令处理
                     if (strRecvData.Contains("Error Old Password"))     //旧密码错误
                     {
-                        ((Device)(d)).ErrorOldPsd();
+                        d.ErrorOldPsd();
                         break;
                     }
                     if (strRecvData.Contains("\"cmd\":\"002\""))
@@ -436,13 +436,13 @@ namespace Client
                         {
                             Action action = () =>    
                             {
-                                ((Device)(d)).strStatus = "ON";
+                                d.strStatus = "ON";
                                 MainWindow.MainWnd.PlayDevOnSound(1,strDevID);
                                 OnLineDevicesCollection.Add(d);
                             };
                             MainWindow.MainWnd.Dispatcher.Invoke(action);
                         }
-                        ((Device)(d)).AnalyseHeartData(strRecvData);
+                        d.AnalyseHeartData(strRecvData);
                         break;
                     }
                     if(strRecvData.Contains("\"cmd\":\"007\""))    //设置跟用户关联设备
@@ -455,7 +455,7 @@ namespace Client
                         {
                             Action Fendaction = () =>
                             {
-                                ((Device)(d)).strStatus = "OFF";
+                                d.strStatus = "OFF";
                                 MainWindow.MainWnd.PlayDevOnSound(2, strDevID);
                                 OnLineDevicesCollection.Remove(d);
                             };
@@ -482,88 +482,88 @@ namespace Client
                         if (eException)
                         {
                             eException = false;
-                            ((Device)(d)).EnableAllButton(true);
+                            d.EnableAllButton(true);
                         }
                         else
                         {
                             if (strRecvData.Contains("GPRS=OFF OKAY"))
                             {
-                                ((Device)(d)).GPRSOFF();
+                                d.GPRSOFF();
                             }
                             else
                             {
-                                ((Device)(d)).DeviceDataSet(strRecvData);  //所有命令先走的这里，在这里对设备各自的参数进行改变
+                                d.DeviceDataSet(strRecvData);  //所有命令先走的这里，在这里对设备各自的参数进行改变
                             }
                         }
                     }
                     else if (CommuCmdType == CmdType.WHLSet)   //设置白名单关联号码
                     {
-                        ((Device)(d)).WHLNumSet(strRecvData);
+                        d.WHLNumSet(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.WHLQuery)   //查询白名单号码关联
                     {
-                        ((Device)(d)).WHLQuery(strRecvData);
+                        d.WHLQuery(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.WHLAdd)   //增加一个白名单号码关联
                     {
 
-                        ((Device)(d)).WHLNumAdd(strRecvData);
+                        d.WHLNumAdd(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.SHLQuery)    //查询盲呼名单号码关联
                     {
-                        ((Device)(d)).SHLQuery(strRecvData);
+                        d.SHLQuery(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.SHLAdd)    //增加一个盲呼号码关系
                     {
-                        ((Device)(d)).SHLNumAdd(strRecvData);
+                        d.SHLNumAdd(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.PHLQuery)    //查询屏蔽名单
                     {
-                        ((Device)(d)).PHLQuery(strRecvData);
+                        d.PHLQuery(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.PHLAdd)    //增加屏蔽号码关系
                     {
-                        ((Device)(d)).PHLNumAdd(strRecvData);
+                        d.PHLNumAdd(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.QHLQuery)    //查询限呼名单
                     {
-                        ((Device)(d)).QHLNumQuery(strRecvData); 
+                        d.QHLNumQuery(strRecvData); 
                     }
                     else if (CommuCmdType == CmdType.QHLAdd)    //增加限呼号码
                     {
-                        ((Device)(d)).QHLNumAdd(strRecvData);
+                        d.QHLNumAdd(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.AlarmQuery)   //查询报警名单
                     {
-                        ((Device)(d)).AlarmNumQuery(strRecvData);
+                        d.AlarmNumQuery(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.LOGQuery)    //查询开关量报警
                     {
-                        ((Device)(d)).LogQuery(strRecvData);
+                        d.LogQuery(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.GetSysStatus)     //获取系统状态
                     {
-                        ((Device)(d)).RecvSysStatus(strRecvData);
+                        d.RecvSysStatus(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.GetUnitName)   //获取设备名称
                     {
-                        ((Device)(d)).RecvUnitName(strRecvData);
+                        d.RecvUnitName(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.GetUnitTime)     //获取定时通讯时间
                     {
-                        ((Device)(d)).RecvUnitTime(strRecvData);
+                        d.RecvUnitTime(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.GetACM)      //获取报警关系
                     {
-                        ((Device)(d)).RecvACM(strRecvData);
+                        d.RecvACM(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.GetReport)    //获取报警报警信息
                     {
-                        ((Device)(d)).RecvReport(strRecvData);
+                        d.RecvReport(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.GetReply)   //获取报警回复信息
                     {
-                        ((Device)(d)).RecvReply(strRecvData);
+                        d.RecvReply(strRecvData);
                     }
                     else if (CommuCmdType == CmdType.GetAlarmText)    //获取开关量报警开启和关闭文本
                     {
@@ -734,7 +734,7 @@ namespace Client
                     {
                         Action action = () =>
                         {
-                            ((Device)(d)).PsdWnd.UpdatePsd();
+                            d.PsdWnd.UpdatePsd();
                             MessageBox.Show("Set Success");
                         };
                         MainWindow.MainWnd.CurrentWnd.Dispatcher.Invoke(action);
@@ -743,13 +743,13 @@ namespace Client
                     {
                         Action action = () =>
                         {
-                            ((Device)(d)).strPsd = ((Device)(d)).PsdWnd.txtPsdNum.Text;     //本地存储密码
+                            d.strPsd = d.PsdWnd.txtPsdNum.Text;     //本地存储密码
                             MessageBox.Show("Confirm Success");
-                            ((Device)(d)).PsdWnd.DialogResult = true;
-                            ((Device)(d)).PsdWnd.Close();
-                            ((Device)(d)).PsdWnd = null;
+                            d.PsdWnd.DialogResult = true;
+                            d.PsdWnd.Close();
+                            d.PsdWnd = null;
                         };
-                        ((Device)(d)).PsdWnd.Dispatcher.Invoke(action);
+                        d.PsdWnd.Dispatcher.Invoke(action);
                     }
                     break;
                     

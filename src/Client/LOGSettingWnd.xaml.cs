@@ -47,7 +47,7 @@ namespace Client
 
                         sr.Close();
                     }
-                    finally { if (sr != null) { ((IDisposable)sr).Dispose(); } }
+                    finally { if (sr != null) { sr.Dispose(); } }
                 }
             }
             // The grid binds to the device's own collection, so Clear and Add in QueryLOGNum show

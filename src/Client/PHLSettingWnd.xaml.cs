@@ -67,7 +67,7 @@ namespace Client
                     finally
                     {
                         if (reader != null)
-                            ((IDisposable)reader).Dispose();
+                            reader.Dispose();
                     }
                 }
             }

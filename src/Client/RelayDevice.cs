@@ -148,7 +148,7 @@ namespace Client
                 strOut = str.Substring(iPos1, iPos2 - iPos1 + 1);
                 if (ControlWnd != null)
                 {
-                    ((RelayWnd)ControlWnd).Dispatcher.BeginInvoke(
+                    ControlWnd.Dispatcher.BeginInvoke(
                         new Action(
                             delegate
                             {

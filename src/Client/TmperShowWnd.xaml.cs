@@ -298,7 +298,7 @@ namespace Client
 
         private void btnGPRSOFF_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            string strInfo = (string)("#PWD" + _CurrDev.strPsd + "#GPRS=OFF");
+            string strInfo = "#PWD" + _CurrDev.strPsd + "#GPRS=OFF";
             // The password and the GPRS=OFF instruction are sent inside the "info" field of
             // command 101, addressed to this device by name, both escaped for JSON.
             this.strSendCmd = "{\"cmd\":\"101\",\"sendto\":\"" + SHLSettingWnd.JsonEscape(_CurrDev.strDevName) + "\",\"info\":\"" + SHLSettingWnd.JsonEscape(strInfo) + "\",\"id\":1}";

@@ -144,7 +144,7 @@ namespace Client
                     {
                         ((TwoRelayWnd)this.ControlWnd).SetLight(this.strOut);
                     };
-                    ((TwoRelayWnd)this.ControlWnd).Dispatcher.BeginInvoke(action);
+                    this.ControlWnd.Dispatcher.BeginInvoke(action);
                 }
 
 
