@@ -1,7 +1,5 @@
 using System.Windows;
 
-using System.Windows;
-
 namespace Client
 {
     /// <summary>

@@ -129,26 +129,22 @@ namespace Client
                             if (strType == "000001" || strType == "000002" || strType == "000041")
                             {
                                 string strDevName= strDevices[i].Split('-')[0];
-                                string strDevID=strDevices[i].Split('-')[1];
-                                devTmp = new GSMDevice(strDevName ,strDevID , strDevices[i].Split('-')[2]);
+                                devTmp = new GSMDevice(strDevName, strType, strDevices[i].Split('-')[2]);
                             }
                             else if (strType == "000004")
                             {
                                 string strDevName = strDevices[i].Split('-')[0];
-                                string strDevID = strDevices[i].Split('-')[1];
-                                devTmp = new RelayDevice(strDevName, strDevID, strDevices[i].Split('-')[2]);
+                                devTmp = new RelayDevice(strDevName, strType, strDevices[i].Split('-')[2]);
                             }
                             else if (strType == "000003" || strType == "000021")
                             {
                                 string strDevName = strDevices[i].Split('-')[0];
-                                string strDevID = strDevices[i].Split('-')[1];
-                                devTmp = new TwoRelayDevice(strDevName, strDevID, strDevices[i].Split('-')[2]);
+                                devTmp = new TwoRelayDevice(strDevName, strType, strDevices[i].Split('-')[2]);
                             }
                             else if (strType == "000010")
                             {
                                 string strDevName = strDevices[i].Split('-')[0];
-                                string strDevID = strDevices[i].Split('-')[1];
-                                devTmp = new TemperDevice(strDevName, strDevID, strDevices[i].Split('-')[2]);
+                                devTmp = new TemperDevice(strDevName, strType, strDevices[i].Split('-')[2]);
                             }
                             else
                             {
@@ -256,7 +252,6 @@ namespace Client
 
                 Byte[] recvBytes = new Byte[num];
                 Array.Copy(_RecvData, recvBytes, recvBytes.Length);
-                string str = Encoding.ASCII.GetString(recvBytes);
 
                 AnalyseRecvData(recvBytes);    //分析服务器发送回来的命令
             }

@@ -297,9 +297,8 @@ namespace Client
             // The device name and password are inserted into the JSON text as they are. They must
             // contain no double quote or backslash, or the message is no longer valid JSON.
             strSendCmd = "{\"cmd\":\"101\",\"sendto\":\"" + _CurrDev.strDevName + "\",\"info\":\"" + strContent + "\",\"id\":1}";
-            CmdType cmdType = CmdType.IsSetSuccess;
             // The command type is set before SendCmd so the reply is handled as a set result.
-            BusinessLogic.GetInstance().CommuCmdType = cmdType;
+            BusinessLogic.GetInstance().CommuCmdType = CmdType.IsSetSuccess;
             BusinessLogic.GetInstance().SendCmd(strSendCmd);
         }
         //OUT2
@@ -318,8 +317,7 @@ namespace Client
                 strContent += "ON";
             }
             strSendCmd = "{\"cmd\":\"101\",\"sendto\":\"" + _CurrDev.strDevName + "\",\"info\":\"" + strContent + "\",\"id\":1}";
-            CmdType cmdType = CmdType.IsSetSuccess;
-            BusinessLogic.GetInstance().CommuCmdType = cmdType;
+            BusinessLogic.GetInstance().CommuCmdType = CmdType.IsSetSuccess;
             BusinessLogic.GetInstance().SendCmd(strSendCmd);
         }
          #endregion
@@ -343,8 +341,7 @@ namespace Client
             // "#RLY1=5".
             string strContent = "#PWD" + _CurrDev.strPsd + "#RLY1=" + this.txtOutput1Time.Text;
             strSendCmd = "{\"cmd\":\"101\",\"sendto\":\"" + _CurrDev.strDevName + "\",\"info\":\"" + strContent + "\",\"id\":1}";
-            CmdType cmdType = CmdType.IsSetSuccess;
-            BusinessLogic.GetInstance().CommuCmdType = cmdType;
+            BusinessLogic.GetInstance().CommuCmdType = CmdType.IsSetSuccess;
             BusinessLogic.GetInstance().SendCmd(strSendCmd);
         }
 
@@ -355,8 +352,7 @@ namespace Client
             // Same as output 1, but the command uses RLY2 and the output 2 time box.
             string strContent = "#PWD" + _CurrDev.strPsd + "#RLY2=" + this.txtOutput2Time.Text;
             strSendCmd = "{\"cmd\":\"101\",\"sendto\":\"" + _CurrDev.strDevName + "\",\"info\":\"" + strContent + "\",\"id\":1}";
-            CmdType cmdType = CmdType.IsSetSuccess;
-            BusinessLogic.GetInstance().CommuCmdType = cmdType;
+            BusinessLogic.GetInstance().CommuCmdType = CmdType.IsSetSuccess;
             BusinessLogic.GetInstance().SendCmd(strSendCmd);
         }
 
@@ -365,8 +361,7 @@ namespace Client
             // Unlike the other commands, this one leaves the buttons enabled while it is sent.
             string strContent = "#PWD" + _CurrDev.strPsd + "#GPRS=OFF";
             strSendCmd = "{\"cmd\":\"101\",\"sendto\":\"" + _CurrDev.strDevName + "\",\"info\":\"" + strContent + "\",\"id\":1}";
-            CmdType cmdType = CmdType.IsSetSuccess;
-            BusinessLogic.GetInstance().CommuCmdType = cmdType;
+            BusinessLogic.GetInstance().CommuCmdType = CmdType.IsSetSuccess;
             BusinessLogic.GetInstance().SendCmd(strSendCmd);
         }
     }

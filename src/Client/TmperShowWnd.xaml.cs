@@ -612,23 +612,13 @@ namespace Client
             // gdChart2 is hidden in the XAML. It has to be visible to get a non-zero ActualWidth
             // and ActualHeight for rendering.
             this.gdChart2.Visibility = Visibility.Visible;
-            DateTime dtStart = this.dtStartDate.SelectedDate.GetValueOrDefault();
-            dtStart = dtStart.AddHours(this.dtpTimeStart.Value.Hour);
-            dtStart = dtStart.AddMinutes(this.dtpTimeStart.Value.Minute);
-            dtStart = dtStart.AddSeconds(this.dtpTimeStart.Value.Second);
-            DateTime dtEnd = this.dtEndDate.SelectedDate.GetValueOrDefault();
-            dtEnd = dtEnd.AddHours(this.dtpTimeEnd.Value.Hour);
-            dtEnd = dtEnd.AddMinutes(this.dtpTimeEnd.Value.Minute);
-            dtEnd = dtEnd.AddSeconds(this.dtpTimeEnd.Value.Second);
-            FrameworkElement fe = this.gdChart2;
-            ExportImage(fe);
+            ExportImage(this.gdChart2);
         }
 
         private void ExportPNG_Click(object sender, RoutedEventArgs e)
         {
             this.gdChart2.Visibility = Visibility.Visible;
-            FrameworkElement fe = this.gdChart2;
-            ExportImage(fe);
+            ExportImage(this.gdChart2);
         }
 
         private void ExportImage(FrameworkElement fe)

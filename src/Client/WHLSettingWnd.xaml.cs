@@ -211,7 +211,7 @@ namespace Client
                 // For example, "WHL012" passes. "WHL12" is too short, so Substring throws, and
                 // that is reported as a format error. Only the check matters; the value is
                 // discarded.
-                int numaa = int.Parse(txtNewWHLNum.Text.Substring(3, 3));
+                int.Parse(txtNewWHLNum.Text.Substring(3, 3));
             }
             catch (Exception)
             {
