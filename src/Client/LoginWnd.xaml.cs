@@ -299,7 +299,7 @@ namespace Client
                     buffer[0] = 0xff;
                     buffer[1] = 0xfe;
                     buffer[2] = 0xfd;//别动
-                    ns.Write(buffer, 0, 3);
+                    ns.Write(buffer, 0, buffer.Length);
                 }
                 client.Close();
                 ns.Close();
