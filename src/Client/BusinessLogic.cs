@@ -459,8 +459,8 @@ namespace Client
                         break;
                     }           
                     #endregion
-                    int temp = strRecvData.Split(',')[0].IndexOf(':') + 2;   //截取命令编码
-                    string strCmdCode = strRecvData.Split(',')[0].Substring(temp, 3);
+                    int iCmdStart = strRecvData.Split(',')[0].IndexOf(':') + 2;   //截取命令编码
+                    string strCmdCode = strRecvData.Split(',')[0].Substring(iCmdStart, 3);
                     if (CommuCmdType != CmdType.WHLQuery && strRecvData.Contains("WHL") && (Int32.Parse(strCmdCode)) > 103)  //防止JXB设备的CSD锁定报不同的号码，此处加入一个接受命令的条件判断
                     {
                         return;

@@ -732,13 +732,13 @@ namespace Client
         /// <param name="strRecv">Socket接收信息</param>
         public void WHLNumSet(string strRecv)
         {
-            int strIndex = strRecv.IndexOf("WHL");
-            if (strIndex == -1)
+            int iIndex = strRecv.IndexOf("WHL");
+            if (iIndex == -1)
             {
                 return;
             }
-            int strEndIndex = strRecv.IndexOf(" ", strIndex);
-            string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);
+            int iEndIndex = strRecv.IndexOf(" ", iIndex);
+            string strRecvResult = strRecv.Substring(iIndex, iEndIndex - iIndex);
             for (int i = 0; i < WHLNumMemberData.Count; i++)
             {
                 if (WHLNumMemberData[i].UserName == strRecvResult)
@@ -746,7 +746,7 @@ namespace Client
                     string UserID = WHLNumMemberData[i].ID;
                     string sUserName = WHLNumMemberData[i].UserName;
                     string sUserNum = WHLNumMemberData[i].Num;
-                    Action changeValuesrTemperature = () =>
+                    Action MarkWHLDownloaded = () =>
                     {
                         WHLNumMemberData[i] = new WHLNumMember()
                         {
@@ -756,7 +756,7 @@ namespace Client
                             ColorBrush = new SolidColorBrush(Color.FromRgb(255, 0, 187))
                         };
                     };
-                    WHLWnd.Dispatcher.Invoke(changeValuesrTemperature);
+                    WHLWnd.Dispatcher.Invoke(MarkWHLDownloaded);
                     //下载下一条
                     if (i < WHLNumMemberData.Count - 1)
                     {
@@ -767,12 +767,12 @@ namespace Client
                     }
                     else
                     {
-                        Action MyAction = () =>
+                        Action DownloadWHLEnd = () =>
                         {
                             WHLWnd.EnableButton(true);
 
                         };
-                        WHLWnd.Dispatcher.Invoke(MyAction);
+                        WHLWnd.Dispatcher.Invoke(DownloadWHLEnd);
                         MessageBox.Show("Finish download all number!");
                     }
                     break;
@@ -823,19 +823,19 @@ namespace Client
                 _CmdIndex = rev_CmdIndex;
             }
 
-            int strIndex = strRecv.IndexOf("WHL");
-            if (strIndex == -1)
+            int iIndex = strRecv.IndexOf("WHL");
+            if (iIndex == -1)
             {
                 return;
             }
-            int strEndIndex = strRecv.IndexOf('"', strIndex);
+            int iEndIndex = strRecv.IndexOf('"', iIndex);
 
-            if (strIndex < 0 || strEndIndex < 0 || strEndIndex < strIndex)
+            if (iIndex < 0 || iEndIndex < 0 || iEndIndex < iIndex)
             {
                 return;
             }
 
-            string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);
+            string strRecvResult = strRecv.Substring(iIndex, iEndIndex - iIndex);
             string[] strTemp = strRecvResult.Split(',');
             if (WHLWnd != null)
             {
@@ -917,19 +917,19 @@ namespace Client
             }
 
             //对日期/时间进行截取
-            int strIndex = strRecv.IndexOf("SHL");
-            if (strIndex == -1)
+            int iIndex = strRecv.IndexOf("SHL");
+            if (iIndex == -1)
             {
                 return;
             }
-            int strEndIndex = strRecv.IndexOf('"', strIndex);
+            int iEndIndex = strRecv.IndexOf('"', iIndex);
 
-            if (strIndex < 0 || strEndIndex < 0 || strEndIndex < strIndex)
+            if (iIndex < 0 || iEndIndex < 0 || iEndIndex < iIndex)
             {
                 return;
             }
 
-            string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);
+            string strRecvResult = strRecv.Substring(iIndex, iEndIndex - iIndex);
             string[] strTemp = strRecvResult.Split(',');
             if (strTemp.Length == 1 && strTemp[0].Contains("0000"))
             {
@@ -947,10 +947,10 @@ namespace Client
                             _CmdIndex = 0;
                             continue;
                         }
-                        string strDate;
-                        string strDateTime;
-                        strDate = temp.Substring(temp.IndexOf(':') + 1, temp.IndexOf('(') - temp.IndexOf(':') - 1);
-                        strDateTime = temp.Substring(temp.IndexOf('(') + 1, temp.IndexOf(')') - temp.IndexOf('(') - 1);
+                        string strWeekDays;
+                        string strTime;
+                        strWeekDays = temp.Substring(temp.IndexOf(':') + 1, temp.IndexOf('(') - temp.IndexOf(':') - 1);
+                        strTime = temp.Substring(temp.IndexOf('(') + 1, temp.IndexOf(')') - temp.IndexOf('(') - 1);
 
 
                         
@@ -959,15 +959,15 @@ namespace Client
                             ID = (SHLNumMemberData.Count + 1).ToString(),
                             UserName = temp.Substring(0, temp.IndexOf(' ')),
                             Num = temp.Substring(temp.ToLower().IndexOf("is") + 3, temp.IndexOf(':') - temp.ToLower().IndexOf("is") - 3),
-                            StartTime = strDateTime.Split('-')[0],
-                            EndTime = strDateTime.Split('-')[1],
-                            IsMon = strDate.Contains('1'),
-                            IsTue = strDate.Contains('2'),
-                            IsWed = strDate.Contains('3'),
-                            IsThu = strDate.Contains('4'),
-                            IsFri = strDate.Contains('5'),
-                            IsSat = strDate.Contains('6'),
-                            IsSun = strDate.Contains('7')
+                            StartTime = strTime.Split('-')[0],
+                            EndTime = strTime.Split('-')[1],
+                            IsMon = strWeekDays.Contains('1'),
+                            IsTue = strWeekDays.Contains('2'),
+                            IsWed = strWeekDays.Contains('3'),
+                            IsThu = strWeekDays.Contains('4'),
+                            IsFri = strWeekDays.Contains('5'),
+                            IsSat = strWeekDays.Contains('6'),
+                            IsSun = strWeekDays.Contains('7')
 
                         });
                     }
@@ -1017,19 +1017,19 @@ namespace Client
                 return;
             }
             //对日期/时间进行截取
-            int strIndex = strRecv.IndexOf("PHL");
-            if (strIndex == -1)
+            int iIndex = strRecv.IndexOf("PHL");
+            if (iIndex == -1)
             {
                 return;
             }
-            int strEndIndex = strRecv.IndexOf('"', strIndex);
+            int iEndIndex = strRecv.IndexOf('"', iIndex);
 
-            if (strIndex < 0 || strEndIndex < 0 || strEndIndex < strIndex)
+            if (iIndex < 0 || iEndIndex < 0 || iEndIndex < iIndex)
             {
                 return;
             }
 
-            string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);
+            string strRecvResult = strRecv.Substring(iIndex, iEndIndex - iIndex);
             string[] strTemp = strRecvResult.Split(',');
             if (strTemp.Length == 1 && strTemp[0].Contains("0000"))
             {
@@ -1051,14 +1051,14 @@ namespace Client
                                 continue;
                             }
                             string strDate = temp.Substring(temp.IndexOf(':') + 1, temp.IndexOf('(') - temp.IndexOf(':') - 1);
-                            string strDateTime = temp.Substring(temp.IndexOf('(') + 1, temp.IndexOf(')') - temp.IndexOf('(') - 1);
+                            string strTime = temp.Substring(temp.IndexOf('(') + 1, temp.IndexOf(')') - temp.IndexOf('(') - 1);
                             PHLNumMemberData.Add(new PHLNumMember
                             {
                                 ID = (PHLNumMemberData.Count + 1).ToString(),
                                 UserName = temp.Substring(0, temp.IndexOf(' ')),
                                 Num = temp.Substring(temp.ToLower().IndexOf("is") + 3, temp.IndexOf(':') - temp.ToLower().IndexOf("is") - 3),
-                                StartTime = strDateTime.Split('-')[0],
-                                EndTime = strDateTime.Split('-')[1],
+                                StartTime = strTime.Split('-')[0],
+                                EndTime = strTime.Split('-')[1],
                                 StartDate = strDate.Split('-')[0],
                                 EndDate = strDate.Split('-')[1],
                             });
@@ -1111,19 +1111,19 @@ namespace Client
                 return;
             }
             //对策略进行截取
-            int strIndex = strRecv.IndexOf("QHL");
-            if (strIndex == -1)
+            int iIndex = strRecv.IndexOf("QHL");
+            if (iIndex == -1)
             {
                 return;
             }
-            int strEndIndex = strRecv.IndexOf('"', strIndex);
+            int iEndIndex = strRecv.IndexOf('"', iIndex);
 
-            if (strIndex < 0 || strEndIndex < 0 || strEndIndex < strIndex)
+            if (iIndex < 0 || iEndIndex < 0 || iEndIndex < iIndex)
             {
                 return;
             }
 
-            string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);
+            string strRecvResult = strRecv.Substring(iIndex, iEndIndex - iIndex);
             string[] strTemp = strRecvResult.Split(',');
             if (strTemp.Length == 1 && strTemp[0].Contains("0000"))
             {
@@ -1141,13 +1141,13 @@ namespace Client
                             _CmdIndex = 0;
                             continue;
                         }
-                        string strDate = temp.Substring(temp.IndexOf(':') + 1, temp.Length - temp.IndexOf(':') - 1);
+                        string strTimes = temp.Substring(temp.IndexOf(':') + 1, temp.Length - temp.IndexOf(':') - 1);
                         QHLNumMemberData.Add(new QHLNumMember
                         {
                             ID = (QHLNumMemberData.Count + 1).ToString(),
                             UserName = temp.Substring(0, temp.IndexOf(' ')),
                             Num = temp.Substring(temp.ToLower().IndexOf("is") + 3, temp.IndexOf(':') - temp.ToLower().IndexOf("is") - 3),
-                            Times = strDate
+                            Times = strTimes
                         });
                     }
                 };
@@ -1184,17 +1184,17 @@ namespace Client
         public void AlarmNumQuery(string strRecv)
         {
 
-            int strIndex = strRecv.IndexOf("ALARM");
-            if (strIndex == -1)
+            int iIndex = strRecv.IndexOf("ALARM");
+            if (iIndex == -1)
             {
                 return;
             }
-            int strEndIndex = strRecv.IndexOf('"', strIndex);
+            int iEndIndex = strRecv.IndexOf('"', iIndex);
 
-            if (strIndex < 0 || strEndIndex < 0 || strEndIndex < strIndex)
+            if (iIndex < 0 || iEndIndex < 0 || iEndIndex < iIndex)
             { return; }
 
-            string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);
+            string strRecvResult = strRecv.Substring(iIndex, iEndIndex - iIndex);
             string[] strTemp = strRecvResult.Split(',');
             if (AlarmWnd != null)
             {
@@ -1202,12 +1202,12 @@ namespace Client
                 {
                     foreach (var temp in strTemp)
                     {
-                        string strDate = temp.Substring(temp.ToLower().IndexOf("is") + 3, temp.Length - temp.ToLower().IndexOf("is") - 3);
-                        strComAlarm1 = strDate.Split('&')[0];
-                        strComAlarm2 = strDate.Split('&')[1];
-                        strComAlarm3 = strDate.Split('&')[2];
-                        strComAlarm4 = strDate.Split('&')[3];
-                        strComAlarm5 = strDate.Split('&')[4];
+                        string strNums = temp.Substring(temp.ToLower().IndexOf("is") + 3, temp.Length - temp.ToLower().IndexOf("is") - 3);
+                        strComAlarm1 = strNums.Split('&')[0];
+                        strComAlarm2 = strNums.Split('&')[1];
+                        strComAlarm3 = strNums.Split('&')[2];
+                        strComAlarm4 = strNums.Split('&')[3];
+                        strComAlarm5 = strNums.Split('&')[4];
                     }
                     AlarmWnd.IsEnabled = true;
                 };
@@ -1271,19 +1271,19 @@ namespace Client
                 {
                     _CmdIndex = rev_CmdIndex;
                 }
-                int strIndex = strRecv.IndexOf("LOG");
-                if (strIndex == -1)
+                int iIndex = strRecv.IndexOf("LOG");
+                if (iIndex == -1)
                 {
                     continue;
                 }
-                int strEndIndex = strRecv.IndexOf('"', strIndex);
+                int iEndIndex = strRecv.IndexOf('"', iIndex);
 
-                if (strIndex < 0 || strEndIndex < 0 || strEndIndex < strIndex)
+                if (iIndex < 0 || iEndIndex < 0 || iEndIndex < iIndex)
                 {
                     continue;
                 }
 
-                string strRecvResult = strRecv.Substring(strIndex, strEndIndex - strIndex);
+                string strRecvResult = strRecv.Substring(iIndex, iEndIndex - iIndex);
                 string[] strTemp = strRecvResult.Split(',');
                 if (LOGWnd != null)
                 {

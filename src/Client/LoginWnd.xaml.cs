@@ -233,7 +233,7 @@ namespace Client
                     + "','" + global::MySql.Data.MySqlClient.MySqlHelper.EscapeString(txtEmailAddr.Text) + "')";
                 if (mClient.ExecuteNoneQuery(strCmd, MySqlCmdType.Insert))//成功
                 {
-                    if (NotfyServer())
+                    if (NotifyServer())
                     {
                         if (LanguageSelect == emLanguage.Chinese)
                         {
@@ -286,7 +286,7 @@ namespace Client
                 MessageBox.Show(strMsg);
             }
         }
-        private bool NotfyServer()
+        private bool NotifyServer()
         {
             TcpClient client = null;
             try

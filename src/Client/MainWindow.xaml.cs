@@ -242,9 +242,9 @@ namespace Client
             itemOpen.Click += new EventHandler(Show);
             System.Windows.Forms.MenuItem itemClose = new System.Windows.Forms.MenuItem("Exit");
             itemClose.Click += new EventHandler(Close);
-            System.Windows.Forms.MenuItem[] childen = new System.Windows.Forms.MenuItem[] { itemOpen, itemClose };
+            System.Windows.Forms.MenuItem[] children = new System.Windows.Forms.MenuItem[] { itemOpen, itemClose };
 
-            notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(childen);
+            notifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(children);
             notifyIcon.MouseDoubleClick += (object o, System.Windows.Forms.MouseEventArgs e) =>
             {
                 if (e.Button == MouseButtons.Left)
@@ -490,28 +490,28 @@ namespace Client
             {
                 // SelectedItem can be null when nothing is selected; each type test below is then
                 // false and no window opens.
-                Device gsmDev = (Device)lstDev.SelectedItem;
+                Device dev = (Device)lstDev.SelectedItem;
 
                 #region 筛选操作
-                if (gsmDev is GSMDevice)
+                if (dev is GSMDevice)
                 {
-                    GSM_Key key = new GSM_Key(gsmDev);
-                    key.ShowDialog();
+                    GSM_Key wnd = new GSM_Key(dev);
+                    wnd.ShowDialog();
                 }
-                else if (gsmDev is RelayDevice)
+                else if (dev is RelayDevice)
                 {
-                    RelayWnd key = new RelayWnd(gsmDev);
-                    key.ShowDialog();
+                    RelayWnd wnd = new RelayWnd(dev);
+                    wnd.ShowDialog();
                 }
-                else if (gsmDev is TwoRelayDevice)
+                else if (dev is TwoRelayDevice)
                 {
-                    TwoRelayWnd key = new TwoRelayWnd(gsmDev);
-                    key.ShowDialog();
+                    TwoRelayWnd wnd = new TwoRelayWnd(dev);
+                    wnd.ShowDialog();
                 }
-                else if (gsmDev is TemperDevice)//温度传感器
+                else if (dev is TemperDevice)//温度传感器
                 {
-                    TmperShowWnd key = new TmperShowWnd(gsmDev);
-                    key.ShowDialog();
+                    TmperShowWnd wnd = new TmperShowWnd(dev);
+                    wnd.ShowDialog();
                 }
                 #endregion
             }

@@ -222,9 +222,9 @@ namespace Client
                     return;
                 }
             }
-            int tempi = 1;
+            int iNum = 1;
             // This finds the first gap in the numbering, assuming the list is in ascending order
-            // of suffix. For suffixes 1, 2 and 4, tempi stops at 3; if there is no gap it ends at
+            // of suffix. For suffixes 1, 2 and 4, iNum stops at 3; if there is no gap it ends at
             // Count + 1.
             foreach (PHLNumMember pnm in _CurrDev.PHLNumMemberData)
             {
@@ -232,23 +232,23 @@ namespace Client
                 // "PHL007" gives 7. A name shorter than three characters, or with a non-numeric
                 // tail, throws here.
                 int intNo = int.Parse(pnm.UserName.Substring(3, pnm.UserName.Length - 3));
-                if (tempi != intNo)
+                if (iNum != intNo)
                 {
                     break;
                 }
                 else
-                    tempi++;
+                    iNum++;
             }
             string strUsername = string.Empty;
             // The number is zero-padded to three digits, so 3 becomes "003" and 42 becomes "042".
             // A value of 1000 or more leaves strUsername empty, and the command is then sent with
             // no name.
-            if (tempi > 0 && tempi < 10)
-                strUsername = "00" + tempi.ToString();
-            else if (tempi >= 10 && tempi < 100)
-                strUsername = "0" + tempi.ToString();
-            else if (tempi >= 100 && tempi < 1000)
-                strUsername = tempi.ToString();
+            if (iNum > 0 && iNum < 10)
+                strUsername = "00" + iNum.ToString();
+            else if (iNum >= 10 && iNum < 100)
+                strUsername = "0" + iNum.ToString();
+            else if (iNum >= 100 && iNum < 1000)
+                strUsername = iNum.ToString();
 
             //发送到服务器端
             string sDate=dpStartDate.SelectedDate.Value.ToString("yyyyMMdd").Substring(2, 6);

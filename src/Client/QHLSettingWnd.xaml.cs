@@ -188,7 +188,7 @@ namespace Client
             }
 
             int iID = 1;
-            int iTmp=0;
+            int iInfoNum=0;
             foreach (QHLNumMember numMember in this._CurrDev.QHLNumMemberData)
             {
                 // Takes the first free slot: walks the list while the serial after "QHL" equals 1,
@@ -196,8 +196,8 @@ namespace Client
                 // This assumes the list is in ascending serial order and every UserName is at
                 // least three characters with digits after them; otherwise Parse or Substring
                 // throws.
-                iTmp = int.Parse(numMember.UserName.Substring(3, numMember.UserName.Length - 3));
-                if (iID != iTmp)
+                iInfoNum = int.Parse(numMember.UserName.Substring(3, numMember.UserName.Length - 3));
+                if (iID != iInfoNum)
                 {
                     break;
                 }

@@ -222,24 +222,24 @@ namespace Client
         {
             // The duplicate check is an exact string comparison against every number already
             // listed.
-            foreach (SHLNumMember var in _CurrDev.SHLNumMemberData)
+            foreach (SHLNumMember item in _CurrDev.SHLNumMemberData)
             {
-                if (var.Num == txtNewNum.Text)
+                if (item.Num == txtNewNum.Text)
                 {
-                    string strMsg = string.Format("与{0}重复，请重新输入！", var.UserName);
+                    string strMsg = string.Format("与{0}重复，请重新输入！", item.UserName);
                     MessageBox.Show(strMsg);
                     return;
                 }
             }
             int iNum = 1;
-            foreach (SHLNumMember var in _CurrDev.SHLNumMemberData)
+            foreach (SHLNumMember item in _CurrDev.SHLNumMemberData)
             {
                 // The serial number is whatever follows the first three characters of UserName, so
                 // every cached UserName needs at least three characters followed by digits. The
                 // loop takes the first gap in the sequence, and that only works if the list is in
                 // ascending serial order. With SHL001, SHL002 and SHL004 it stops at 3. With no
                 // gap it returns Count + 1.
-                int iInfoNum = Int32.Parse(var.UserName.Substring(3, var.UserName.Length - 3));
+                int iInfoNum = Int32.Parse(item.UserName.Substring(3, item.UserName.Length - 3));
                 if (iNum != iInfoNum)
                 {
                     break;
@@ -262,20 +262,20 @@ namespace Client
             {
                 iNumStr = iNum.ToString();
             }
-            string[] strTime = new String[7];
-            strTime[0] = chbMon.IsChecked == true ? "1" : "";
-            strTime[1] = chbTue.IsChecked == true ? "2" : "";
-            strTime[2] = chbWed.IsChecked == true ? "3" : "";
-            strTime[3] = chbThu.IsChecked == true ? "4" : "";
-            strTime[4] = chbFri.IsChecked == true ? "5" : "";
-            strTime[5] = chbSat.IsChecked == true ? "6" : "";
-            strTime[6] = chbSun.IsChecked == true ? "7" : "";
-            string time = string.Concat(strTime);
+            string[] strWeekDay = new String[7];
+            strWeekDay[0] = chbMon.IsChecked == true ? "1" : "";
+            strWeekDay[1] = chbTue.IsChecked == true ? "2" : "";
+            strWeekDay[2] = chbWed.IsChecked == true ? "3" : "";
+            strWeekDay[3] = chbThu.IsChecked == true ? "4" : "";
+            strWeekDay[4] = chbFri.IsChecked == true ? "5" : "";
+            strWeekDay[5] = chbSat.IsChecked == true ? "6" : "";
+            strWeekDay[6] = chbSun.IsChecked == true ? "7" : "";
+            string strWeekDays = string.Concat(strWeekDay);
             // {0} is filled in on the next line with "serial=number". Weekdays are written as
             // their digits in Monday-to-Sunday order. For example, with Mon and Wed ticked, serial
             // 003, number 123 and 08:00 to 18:00, the info is
             // "#PWD<psd>#SHL003=123:13(08:00-18:00)".
-            string strInfo = "#PWD" + _CurrDev.strPsd + "#SHL{0}:" + time + "(" + dtpTimeStart.Value.ToString("HH:mm") + "-" + dtpTimeEnd.Value.ToString("HH:mm") + ")";
+            string strInfo = "#PWD" + _CurrDev.strPsd + "#SHL{0}:" + strWeekDays + "(" + dtpTimeStart.Value.ToString("HH:mm") + "-" + dtpTimeEnd.Value.ToString("HH:mm") + ")";
             string strCmd = string.Format(strInfo, iNumStr + "=" + txtNewNum.Text);
             string strSend = "{\"cmd\":\"101\",\"sendto\":\"" + JsonEscape(_CurrDev.strDevName) + "\",\"info\":\"" + JsonEscape(strCmd) + "\",\"id\":1}";
             BusinessLogic.GetInstance().CommuCmdType = CmdType.SHLAdd;
@@ -291,18 +291,18 @@ namespace Client
             {
                 return;
             }
-            string[] strTime = new String[7];
-            strTime[0] = chbMon.IsChecked == true ? "1" : "";
-            strTime[1] = chbTue.IsChecked == true ? "2" : "";
-            strTime[2] = chbWed.IsChecked == true ? "3" : "";
-            strTime[3] = chbThu.IsChecked == true ? "4" : "";
-            strTime[4] = chbFri.IsChecked == true ? "5" : "";
-            strTime[5] = chbSat.IsChecked == true ? "6" : "";
-            strTime[6] = chbSun.IsChecked == true ? "7" : "";
-            string time = string.Concat(strTime);
+            string[] strWeekDay = new String[7];
+            strWeekDay[0] = chbMon.IsChecked == true ? "1" : "";
+            strWeekDay[1] = chbTue.IsChecked == true ? "2" : "";
+            strWeekDay[2] = chbWed.IsChecked == true ? "3" : "";
+            strWeekDay[3] = chbThu.IsChecked == true ? "4" : "";
+            strWeekDay[4] = chbFri.IsChecked == true ? "5" : "";
+            strWeekDay[5] = chbSat.IsChecked == true ? "6" : "";
+            strWeekDay[6] = chbSun.IsChecked == true ? "7" : "";
+            string strWeekDays = string.Concat(strWeekDay);
             // UserName already carries the full serial, so no "SHL" prefix is added here. Editing
             // re-sends an existing serial in the same shape as an add.
-            string strInfo = "#PWD" + _CurrDev.strPsd + "#{0}:" + time + "(" + dtpTimeStart.Value.ToString("HH:mm") + "-" + dtpTimeEnd.Value.ToString("HH:mm") + ")";
+            string strInfo = "#PWD" + _CurrDev.strPsd + "#{0}:" + strWeekDays + "(" + dtpTimeStart.Value.ToString("HH:mm") + "-" + dtpTimeEnd.Value.ToString("HH:mm") + ")";
             string strCmd = string.Format(strInfo, _CurrSelect.UserName + "=" +txtNewNum.Text);
             string strSend = "{\"cmd\":\"101\",\"sendto\":\"" + JsonEscape(_CurrDev.strDevName) + "\",\"info\":\"" + JsonEscape(strCmd) + "\",\"id\":1}";
             // Edit uses the same command type as add.

@@ -154,16 +154,16 @@ namespace Client
             {
                 return;
             }
-            WHLNumMember Student = e.Row.Item as WHLNumMember;
+            WHLNumMember editMember = e.Row.Item as WHLNumMember;
 
             foreach (var item in _CurrDev.WHLNumMemberData)
             {
                 // This is a reference comparison: only the row object actually being edited sends
                 // a set command.
-                if (Student == item)
+                if (editMember == item)
                 {
                     String strInfo = String.Format("#PWD" + _CurrDev.strPsd + "#{0}",
-                                                        Student.UserName + "=" + ((TextBox)VisualTreeHelper.GetChild(e.EditingElement, 0)).Text);
+                                                        editMember.UserName + "=" + ((TextBox)VisualTreeHelper.GetChild(e.EditingElement, 0)).Text);
                     String SetCmdJson = "{\"cmd\":\"101\",\"sendto\":\"" + _CurrDev.strDevName + "\",\"info\":\"" + strInfo + "\",\"id\":1}";
                     BusinessLogic.GetInstance().CommuCmdType = CmdType.IsSetSuccess;
                     BusinessLogic.GetInstance().SendCmd(SetCmdJson);
