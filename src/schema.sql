@@ -3,7 +3,7 @@
 CREATE DATABASE IF NOT EXISTS devicedb DEFAULT CHARACTER SET utf8mb4;
 USE devicedb;
 
--- Registered users: the register job reads column 1 as the user name and inserts
+-- Registered users: registration (LoginWnd) reads column 1 as the user name and inserts
 -- (ID,UserName,Password,EmailAddr) with ID 0, which takes the next number.
 CREATE TABLE IF NOT EXISTS user (
     ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,

@@ -1,6 +1,6 @@
 // Stand-in for the device server that the client (LoginWnd, BusinessLogic) logs in to. The real
 // server relays the client's commands to GSM, relay and temperature units over GPRS and pushes their
-// heartbeats; this one keeps each unit's state itself, so that the client's jobs can be used on one
+// heartbeats; this one keeps each unit's state itself, so that the client's windows can be used on one
 // machine. Users are checked against the `user` table of src/schema.sql, the units come from
 // devices.txt beside this file, and each temperature reading is stored in `tmperhistory`.
 //   dotnet run --project stubs/DeviceServer -- [port, 9042] [MySQL connection string]

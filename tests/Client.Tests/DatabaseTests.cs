@@ -7,7 +7,7 @@ using Xunit;
 namespace Client.Tests
 {
     /// <summary>
-    /// The register job (LoginWnd.btnRegister_MouseUp) and the history query (TmperShowWnd) through
+    /// Registration (LoginWnd.btnRegister_MouseUp) and the history query (TmperShowWnd) through
     /// MySqlClient, on the MariaDB that tests/run.sh loads from src/schema.sql.
     /// </summary>
     public class DatabaseTests
