@@ -198,6 +198,19 @@ namespace Client
             }
         }
 
+        /// <summary>
+        /// Draws the limit lines at the device's current limits; as in the constructor, a limit that
+        /// is not a number draws its line at 0.
+        /// </summary>
+        private void DrawRangeLine()
+        {
+            double dLow = 0;
+            double dHigh = 0;
+            double.TryParse(_CurrDev.strMin1, out dLow);
+            double.TryParse(_CurrDev.strMax1, out dHigh);
+            DrawRangeLine(dLow, dHigh);
+        }
+
         private void DrawRangeLine(double low, double high)
         {
             this.HAxisHigh.Visibility = Visibility.Visible;
@@ -234,12 +247,7 @@ namespace Client
         {
             if (_CurrDev.strMin1 != "0" || _CurrDev.strMax1 != "0")
             {
-                // As in the constructor, a limit that is not a number draws its line at 0.
-                double dLow = 0;
-                double dHigh = 0;
-                double.TryParse(_CurrDev.strMin1, out dLow);
-                double.TryParse(_CurrDev.strMax1, out dHigh);
-                DrawRangeLine(dLow, dHigh);
+                DrawRangeLine();
             }
 
             if (fT < 0)
@@ -354,11 +362,7 @@ namespace Client
             {
                 // Changing the axis range moves where each limit falls in pixels, so the lines are
                 // placed again.
-                double dLow = 0;
-                double dHigh = 0;
-                double.TryParse(_CurrDev.strMin1, out dLow);
-                double.TryParse(_CurrDev.strMax1, out dHigh);
-                DrawRangeLine(dLow, dHigh);
+                DrawRangeLine();
             }
         }
 
